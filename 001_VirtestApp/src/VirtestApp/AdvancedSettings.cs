@@ -1502,7 +1502,7 @@ namespace VirtestApp
 		
 		private void btnOk_Click(object sender, System.EventArgs e)
 		{// store changes
-			MainForm.TryStoring(dsConfig, lviDevices.SelectedItems.Count > 0 ? (object)(int)lviDevices.SelectedItems[0].Tag : DBNull.Value, "General", 0, "SelectedDeviceSetting");
+			MainForm.TryStoring(dsConfig, lviDevices.SelectedItems.Count > 0 ? (object)(int)lviDevices.SelectedItems[0].Tag : DBNull.Value, "General", 0, "SelectedDeviceSettings");
 
 			StoreCurrentDevice();
 			// close

@@ -824,7 +824,7 @@ namespace VirtestApp
 			try
 			{
 				dsConfig.AcceptChanges();
-				dsConfig.WriteXml(Path.Combine(Application.StartupPath, "config.xml"));
+				dsConfig.WriteXml(Path.Combine(Application.StartupPath, "config.xml"), XmlWriteMode.WriteSchema);
 			}
 			catch {}
 		}
@@ -1104,6 +1104,13 @@ namespace VirtestApp
 
 		private void miAdvanced_Click(object sender, System.EventArgs e)
 		{
+			// Not modal: the dialog's OK and Cancel close it only then, and Closed reports the
+			// result.
+			AdvancedSettings ads = new AdvancedSettings(ref dsConfig);
+			ads.HoldPreview += new EventHandler(ads_HoldPreview);
+			ads.Apply += new EventHandler(ads_Apply);
+			ads.Closed += new EventHandler(ads_Closed);
+			ads.Show();
 		}
 
 		private void chkAutoGain_CheckedChanged(object sender, System.EventArgs e)
@@ -1447,6 +1454,14 @@ namespace VirtestApp
 
 		private void miTarget_Click(object sender, System.EventArgs e)
 		{
+			try
+			{
+				targetBitmap = new Bitmap(imgTargets.Images[1]);
+				realTarget = false;
+				tbbTargetContrast.Enabled = true;
+				SetupTarget();
+			}
+			catch {}
 		}
 
 		private void SetupTarget()
@@ -1549,6 +1564,14 @@ namespace VirtestApp
 
 		private void miRealTarget_Click(object sender, System.EventArgs e)
 		{
+			try
+			{
+				targetBitmap = new Bitmap(imgTargets.Images[0]);
+				realTarget = true;
+				tbbTargetContrast.Enabled = false;
+				SetupRealTarget();
+			}
+			catch {}
 		}
 
 		private void miLiveView_Click(object sender, System.EventArgs e)
@@ -1704,7 +1727,7 @@ namespace VirtestApp
 		{
 			// Frames produced while the preview is not active are ignored and do not advance the
 			// count.
-			if (tubePreviewCtl.PreviewActive == PreviewStates.Active)
+			if (tubePreviewCtl.PreviewActive == PreviewStates.Running)
 			{
 				// Only the first frameCount frames are stored. The next call is not stored. It
 				// closes the sequence, stops grabbing and moves to the next device, so that frame

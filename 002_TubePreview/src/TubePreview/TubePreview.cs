@@ -440,9 +440,9 @@ namespace TubePreview
 
 					try
 					{
-						// A copy is handed to the control so the worker can keep writing its own
-						// frame; failures drop the frame.
-						this.Image = new Bitmap(bmCurrentFrame);
+						// A copy is handed to the control on the UI thread so the worker can keep
+						// writing its own frame; failures drop the frame.
+						RaiseOnUiThread(new FrameGenerate(ShowFrame), new Bitmap(bmCurrentFrame));
 					}
 					catch
 					{}
@@ -580,8 +580,7 @@ namespace TubePreview
 		}
 
 		/// <summary>
-		/// Mean of the first 65536 bytes of the current frame, so it equals mean grey only for one
-		/// byte per pixel.
+		/// Mean grey level of the current frame, read from its own one-byte pixels.
 		/// </summary>
 		public unsafe byte GrayAverage()
 		{
@@ -589,7 +588,7 @@ namespace TubePreview
 			
 			try
 			{
-				Bitmap bm = new Bitmap(bmCurrentFrame);
+				Bitmap bm = bmCurrentFrame;
 				System.Drawing.Imaging.BitmapData bmd = bm.LockBits(new Rectangle(
 					Point.Empty, bm.Size),
 					System.Drawing.Imaging.ImageLockMode.ReadOnly,
