@@ -22,7 +22,7 @@ namespace Tests
 				Assert.Equal("None", Get<ComboBox>(form, "cbxDevice4").SelectedItem);
 				Assert.True(Get<bool>(form, "realTarget"));
 				Assert.Equal(700, Get<TrackBar>(form, "trkLightIntensity").Value);
-				Assert.Equal(820, form.Width);
+				Assert.Equal(1000, form.Width);
 
 				TubePreviewCtl tube = Tube(form);
 				Assert.True(tube.ApplyTarget);

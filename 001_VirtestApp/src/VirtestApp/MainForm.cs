@@ -1123,7 +1123,7 @@ namespace VirtestApp
 
 				trkLuminanceGain.Enabled = tbxLuminanceGain.Enabled = !chkAutoGain.Checked;
 				chkAutoGain.ImageIndex = chkAutoGain.Checked ? 3 : 2;
-				if (chkAutoGain.Checked) trkLuminanceGain_ValueChanged(trkLuminanceGain, new EventArgs());
+				if (chkAutoGain.Checked) trkLightIntensity_ValueChanged(trkLightIntensity, new EventArgs());
 			}
 		}
 
