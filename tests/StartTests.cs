@@ -1,4 +1,7 @@
+using System;
 using System.Data;
+using System.IO;
+using System.Reflection;
 using System.Drawing;
 using System.Windows.Forms;
 using TubePreview;
@@ -67,6 +70,30 @@ namespace Tests
 				Assert.Equal(2, Get<ComboBox>(form, "cbxDevice2").SelectedIndex);
 			}
 			finally { Close(form); }
+		}
+	
+		[Fact]
+		public void LogoClickOpensTheMakersAddressInTheBrowser()
+		{
+			string log = Path.GetTempFileName();
+			string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs"));
+			string path = Environment.GetEnvironmentVariable("PATH");
+			Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + path);
+			Environment.SetEnvironmentVariable("IEXPLORE_LOG", log);
+			MainForm form = Start();
+			try
+			{
+				typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(Get<PictureBox>(form, "pbxInfraLogo2"), new object[] {EventArgs.Empty});
+				Assert.True(Pump(() => File.ReadAllText(log).Trim() == "www.obtarix.com"));
+			}
+			finally
+			{
+				Close(form);
+				Environment.SetEnvironmentVariable("PATH", path);
+				Environment.SetEnvironmentVariable("IEXPLORE_LOG", null);
+				File.Delete(log);
+			}
 		}
 	}
 }
