@@ -108,6 +108,39 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AgcCorrectsEverySingleChangeOfLightTypedOrByOneSliderStep()
+		{
+			MainForm form = Start();
+			try
+			{
+				TubePreviewCtl tube = Tube(form);
+				TrackBar light = Get<TrackBar>(form, "trkLightIntensity");
+				light.Value = 700;
+				Get<CheckBox>(form, "chkAutoGain").Checked = true;
+				foreach (string change in new string[] {"850", "600", "900", "650", "800", "700", "mlx 200", "mlx 10"})
+				{
+					string[] typed = change.Split(' ');
+					if (typed.Length == 1) light.Value = int.Parse(change);
+					else
+					{
+						Assert.Equal(typed[0], Get<Label>(form, "lblLightUnit").Text);
+						Enter(form, "tbxLightIntensity", typed[1]);
+					}
+					NextFrame(tube, 3);
+					double mean = 0;
+					Assert.True(Pump(() =>
+					{
+						mean = (int)Mean(new Bitmap(tube.Image), new Rectangle(0, 0, 256, 256));
+						return mean >= tube.AgcMinLevel && mean <= tube.AgcMaxLevel
+							|| mean > tube.AgcMaxLevel && tube.LuminanceGainAverage == tube.MinimumLuminanceGain
+							|| mean < tube.AgcMinLevel && tube.LuminanceGainAverage == tube.MaximumLuminanceGain;
+					}), "after " + change + ": grey " + mean + ", gain " + tube.LuminanceGainAverage);
+				}
+			}
+			finally { Close(form); }
+		}
+
+		[Fact]
 		public void GainControlsAreHiddenForADeviceWithoutAgc()
 		{
 			MainForm form = Start();
@@ -213,6 +246,33 @@ namespace Tests
 				Image shown = first.Image;
 				Assert.True(Pump(() => first.Image != shown && second.Image != null));
 				Assert.Null(Get<PictureBox>(form, "pbxSequence3").Image);
+			}
+			finally { Close(form); }
+		}
+
+		[Fact]
+		public void MultipleViewRunsInARowAndOneDeviceInTwoSlotsRecordEveryFrameOnce()
+		{
+			MainForm form = Start();
+			try
+			{
+				Get<DataSet>(form, "dsConfig").Tables["General"].Rows[0]["FrameCount"] = 4;
+				Get<MenuItem>(form, "miMultiView").PerformClick();
+				foreach (int[] run in new int[][] {new int[] {1, 2}, new int[] {1, 2}, new int[] {2, 2}})
+				{
+					// The last run names the device the previous one left selected, in both slots, with AGC on.
+					if (run[0] == run[1]) Get<CheckBox>(form, "chkAutoGain").Checked = true;
+					Get<ComboBox>(form, "cbxDevice1").SelectedIndex = run[0];
+					Get<ComboBox>(form, "cbxDevice2").SelectedIndex = run[1];
+					Get<Button>(form, "btnGenerateSeqs").PerformClick();
+
+					ProgressBar progress = Get<ProgressBar>(form, "pbrSequences");
+					Assert.True(Pump(() => !progress.Visible, 20000), "run " + run[0] + run[1] + " at " + progress.Value);
+					Bitmap[,] frames = Get<Bitmap[,]>(form, "sequencesFrames");
+					System.Collections.Generic.HashSet<Bitmap> distinct = new System.Collections.Generic.HashSet<Bitmap>();
+					foreach (Bitmap frame in frames) Assert.True(frame != null && distinct.Add(frame));
+					Assert.Equal(8, distinct.Count);
+				}
 			}
 			finally { Close(form); }
 		}

@@ -1699,17 +1699,8 @@ namespace VirtestApp
 				// matching DeviceSettings row and the matching cbxDevice index. Setting it fires
 				// cbxDevice_SelectedIndexChanged, which reruns SetupTube for that device.
 				cbxDevice.SelectedIndex = devicesIndices[sequenceIndex]-1;
-
-				if (tubePreviewCtl.AutomaticGainControl) 
-				{
-					tubePreviewCtl.GainAutoChanged += new EventHandler(tubePreviewCtl_GainAutoChangedAwait);
-					trkLightIntensity_ValueChanged(trkLightIntensity, new EventArgs());
-				}
-				else
-				{
-					tubePreviewCtl.FrameGenerated += new TubePreview.FrameGenerate(tubePreviewCtl_FrameGenerated);
-					tubePreviewCtl.GrabFrames = true;
-				}
+				// RestartPreview_Timer starts the recording once, also for a device already selected.
+				waitForRestart = true;
 
 			}// end if
 		}
@@ -1747,10 +1738,11 @@ namespace VirtestApp
 
 					if (sequenceIndex < sequenceCount)
 					{
-						// Switching the device reruns SetupTube, which sets waitForRestart.
-						// RestartPreview_Timer then resumes grabbing for this sequenceIndex within
-						// about a second.
+						// Switching the device reruns SetupTube. waitForRestart is set here too, for
+						// a device already selected. RestartPreview_Timer then resumes grabbing for
+						// this sequenceIndex within about a second.
 						cbxDevice.SelectedIndex = devicesIndices[sequenceIndex]-1;
+						waitForRestart = true;
 					}
 					else
 					{

@@ -51,6 +51,12 @@ namespace TubePreview
 		{
 			int length = aflMicrochannels.Length;
 
+			// Only a correction armed before this frame's photons are drawn judges this frame; one
+			// armed while it is computed (a new light) stays for the next frame.
+			bool bJudgeGain = bGainCorrect;
+			if(bJudgeGain)
+				bGainCorrect = false;
+
 			// Photons of this frame
 			lnPhotonGlobal = (long)(obRandomGen.RandomNormal(lnPhotonAverage, iPhotonStd) * flPhotonEfficiency);
 			if(lnPhotonGlobal < 0)
@@ -120,22 +126,22 @@ namespace TubePreview
 			bmCurrentFrame.UnlockBits(bmd);
 
 			// Automatic gain control: move the gain towards the middle of the AGC range
-			if(bAutoGain && bGainCorrect)
+			if(bAutoGain && bJudgeGain)
 			{
 				byte average = GrayAverage();
-				if(average >= byAgcMin && average <= byAgcMax)
-					bGainCorrect = false;
-				else
+				bool settled = true;
+				if(average < byAgcMin || average > byAgcMax)
 				{
 					float factor = (byAgcMin + byAgcMax) / 2f / Math.Max((int)average, 1);
 					float gain = flLuminanceGainAverage * Math.Max(0.5f, Math.Min(2f, factor));
 					gain = Math.Max(flMinimumLuminanceGain, Math.Min(flMaximumLuminanceGain, gain));
-					if(gain == flLuminanceGainAverage)
-						bGainCorrect = false;
+					settled = gain == flLuminanceGainAverage;
 					LuminanceGainAverage = gain;
 				}
-				if(!bGainCorrect)
+				if(settled)
 					RaiseOnUiThread(new MethodInvoker(RaiseGainAutoChanged), null);
+				else
+					bGainCorrect = true;
 			}
 
 			if(grabFrames)
