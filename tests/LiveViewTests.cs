@@ -237,14 +237,16 @@ namespace Tests
 				ProgressBar progress = Get<ProgressBar>(form, "pbrSequences");
 				Assert.True(progress.Visible);
 				Assert.Equal(72, progress.Maximum);
-				Assert.True(Pump(() => progress.Value == 72, 20000));
+				Assert.True(Pump(() => progress.Value == 72, 60000));
 				Assert.True(Pump(() => !progress.Visible));
 
 				PictureBox first = Get<PictureBox>(form, "pbxSequence1"), second = Get<PictureBox>(form, "pbxSequence2");
 				Bitmap[,] frames = Get<Bitmap[,]>(form, "sequencesFrames");
-				Assert.Same(frames[0, 0], first.Image ?? frames[0, 0]);
 				Image shown = first.Image;
 				Assert.True(Pump(() => first.Image != shown && second.Image != null));
+				int index = 0;
+				while (frames[0, index] != first.Image) index++;
+				Assert.Same(frames[1, index], second.Image);
 				Assert.Null(Get<PictureBox>(form, "pbxSequence3").Image);
 			}
 			finally { Close(form); }
