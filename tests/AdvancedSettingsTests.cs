@@ -95,6 +95,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MtfNodesAllAtOneFrequencyLeaveTheGraphEmptyInsteadOfHanging()
+		{
+			DataSet config = new DataSet();
+			config.ReadXml(Config);
+			foreach (DataRow node in config.Tables["MtfChar"].Select("DeviceId = 1"))
+				node["SpatialFreq"] = 20f;
+			AdvancedSettings ads = new AdvancedSettings(ref config);
+			Get<DataGrid>(ads, "dgrMtfData").DataSource = new DataView(config.Tables["MtfChar"], "DeviceId = 1", "SpatialFreq ASC", DataViewRowState.CurrentRows);
+
+			System.Threading.Thread approximate = new System.Threading.Thread(delegate() { Call(ads, "Approximate"); });
+			approximate.IsBackground = true;
+			approximate.Start();
+			Assert.True(approximate.Join(10000), "the curve is never finished");
+			Assert.Empty(Get<Utilities.GraphCtl>(ads, "graphCtl").Functions);
+			ads.Dispose();
+		}
+
+		[Fact]
 		public void CancelAfterEditsLeavesTheConfigurationAsItWas()
 		{
 			MainForm form = Start();

@@ -176,5 +176,26 @@ namespace Tests
 			Assert.InRange(Math.Sqrt(squares / n - mean * mean), 3.95, 4.05);
 			Assert.InRange(within / n, 0.68, 0.69);
 		}
+
+		[Fact]
+		public void RandomGeneratorNeitherOverflowsOnItsSourceNorRepeatsEarly()
+		{
+			// 10027 = 1 h * 37 s * 271 ms, a seed the control takes from the clock: its integer
+			// source sums to int.MinValue within the 65536 samples of one spatial noise pattern.
+			RandomGenerator generator = new RandomGenerator(10027);
+			for (int i = 0; i < 65536; i++)
+				generator.RandomNormal(0, 1);
+
+			// The opening samples do not come back within 2^29 draws of the source.
+			generator = new RandomGenerator(42);
+			double first = generator.RandomNormal(0, 1), second = generator.RandomNormal(0, 1), previous = second;
+			for (int i = 0; i < 530000000; i++)
+			{
+				double next = generator.RandomNormal(0, 1);
+				if (previous == first && next == second)
+					Assert.True(false, "repeats after " + i);
+				previous = next;
+			}
+		}
 	}
 }

@@ -129,19 +129,19 @@ namespace Utilities {
 
 		public int RightMargin {
 			get { return rightMargin; }
-			set { rightMargin = value; Invalidate(); }
+			set { SetMargins(leftMargin, value, topMargin, bottomMargin); }
 		}
 		public int LeftMargin {
 			get { return leftMargin; }
-			set { leftMargin = value; Invalidate(); }
+			set { SetMargins(value, rightMargin, topMargin, bottomMargin); }
 		}
 		public int TopMargin {
 			get { return topMargin; }
-			set { topMargin = value; Invalidate(); }
+			set { SetMargins(leftMargin, rightMargin, value, bottomMargin); }
 		}
 		public int BottomMargin {
 			get { return bottomMargin; }
-			set { bottomMargin = value; Invalidate(); }
+			set { SetMargins(leftMargin, rightMargin, topMargin, value); }
 		}
 		
 		public Pen GraphBounds {
@@ -231,18 +231,19 @@ namespace Utilities {
 		//Use for quick changes of margins
 		public void SetMargins(int l, int r, int t, int b) {
 			// The four fields are assigned together so there is a single repaint. drawWidth and
-			// drawHeight still wait for OnResize.
+			// drawHeight follow them at once, as OnResize computes them.
 			leftMargin = l;
 			rightMargin = r;
 			topMargin = t;
 			bottomMargin = b;
+			drawWidth = Width - leftMargin - rightMargin;
+			drawHeight = Height - topMargin - bottomMargin;
 			Invalidate();
 		}
 
 		//Used to maintain proper ratios for the main rectangle as well as the margins
 		protected override void OnResize(EventArgs e) {
-			// drawWidth and drawHeight are recomputed only here, so a margin changed through the
-			// properties or SetMargins takes effect on the plot area at the next resize. Example:
+			// drawWidth and drawHeight are recomputed here and when the margins change. Example:
 			// Width 384 with left 40 and right 20 gives drawWidth 324.
 			drawWidth = Width - leftMargin - rightMargin;
 			drawHeight = Height - topMargin - bottomMargin;
@@ -293,7 +294,9 @@ namespace Utilities {
 							if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin / 2, topMargin, legendSize, drawHeight);//Legend Outline
 
 							//Draw X axis labels
-							for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+							// A step that is not positive draws no labels, as the loop could never
+							// end.
+							for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 								// This maps a data value to a pixel column in the area right of
 								// the legend. Example: leftMargin 40, legendSize 30, drawWidth
 								// 330, xSpan 10 and xLabel 5 give 40 + 30 + 150 = 220.
@@ -309,7 +312,7 @@ namespace Utilities {
 							}
 
 							//Draw Y axis labels
-							for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+							for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 								// y is measured upward from the top margin. Subtracting it from
 								// Height below turns it into a screen row, which grows downward.
 								y = topMargin + (int)(yLabel / ySpan * drawHeight);
@@ -320,7 +323,7 @@ namespace Utilities {
 								// In the Left layout the Y values are written at the right side of
 								// the control, because the legend occupies the left side.
 								g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, Width - rightMargin + 1, Height - y, sfYlabels1);
-								if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, y, leftMargin + drawWidth, y);
+								if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, Height - y, leftMargin + drawWidth, Height - y);
 
 								if(y > drawHeight + topMargin)break;
 							}
@@ -348,14 +351,14 @@ namespace Utilities {
 									// x_min lands on the left edge. Otherwise the raw value is
 									// scaled and then shifted by the x_min < 0 correction.
 									draw = x_min > 0 ? 
-										new Point((int)((f.XValues[0] - x_min) / xSpan * drawWidth) + leftMargin + 1, 
-										Height - bottomMargin - (int)(f.YValues[0] / ySpan * (drawHeight - legendSize)) + 1) : 
-										new Point((int)((f.XValues[0]) / xSpan * drawWidth) + leftMargin + 1, 
-										Height - bottomMargin - (int)(f.YValues[0] / ySpan * (drawHeight - legendSize)) + 1);
+										new Point((int)((f.XValues[0] - x_min) / xSpan * (drawWidth - legendSize)) + leftMargin + legendSize + 1, 
+										Height - bottomMargin - (int)(f.YValues[0] / ySpan * drawHeight) + 1) : 
+										new Point((int)((f.XValues[0]) / xSpan * (drawWidth - legendSize)) + leftMargin + legendSize + 1, 
+										Height - bottomMargin - (int)(f.YValues[0] / ySpan * drawHeight) + 1);
 									// This moves the origin right by the width of the negative
-									// part. Example: x_min -5, xSpan 10 and drawWidth 300 shift by
+									// part. Example: x_min -5, xSpan 10 and a plot box 300 wide shift by
 									// 150.
-									if(x_min < 0) draw.X -= (int)(x_min / xSpan * drawWidth);
+									if(x_min < 0) draw.X -= (int)(x_min / xSpan * (drawWidth - legendSize));
 									if(y_min < 0) draw.Y += (int)(y_min / ySpan * drawHeight);
 
 									for(int i = 1; i < f.XValues.Length; i++) {
@@ -365,11 +368,11 @@ namespace Utilities {
 										// The other series still draw.
 										try{
 											drawAhead = x_min > 0 ?
-												new Point((int)((f.XValues[i] - x_min) / xSpan * drawWidth) + leftMargin,
-												Height - bottomMargin - (int)(f.YValues[i] / ySpan * (drawHeight - legendSize)) + 1) :
-												new Point((int)((f.XValues[i]) / xSpan * drawWidth) + leftMargin,
-												Height - bottomMargin - (int)(f.YValues[i] / ySpan * (drawHeight - legendSize)) + 1);
-											if(x_min < 0) drawAhead.X -= (int)(x_min / xSpan * drawWidth);
+												new Point((int)((f.XValues[i] - x_min) / xSpan * (drawWidth - legendSize)) + leftMargin + legendSize,
+												Height - bottomMargin - (int)(f.YValues[i] / ySpan * drawHeight) + 1) :
+												new Point((int)((f.XValues[i]) / xSpan * (drawWidth - legendSize)) + leftMargin + legendSize,
+												Height - bottomMargin - (int)(f.YValues[i] / ySpan * drawHeight) + 1);
+											if(x_min < 0) drawAhead.X -= (int)(x_min / xSpan * (drawWidth - legendSize));
 											if(y_min < 0)	drawAhead.Y += (int)(y_min / ySpan * drawHeight);
 											
 											g.DrawLine(f.pen, draw, drawAhead);//Draw line from previous to next
@@ -382,13 +385,13 @@ namespace Utilities {
 								}
 							}
 							//Draw names of functions
-							for(int i = 0; i < Functions.Count; i++) {
+							for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 								Function f = (Function)Functions[i];
 								g.TranslateTransform(legendSize / 2 + leftMargin / 2, Height - bottomMargin - 10 - i * (drawHeight / Functions.Count));
 								g.RotateTransform(-90);
 								// The font size is legendSize / 3 in integer arithmetic. Example:
 								// 30 gives 10. A legendSize below 3 gives size 0, which the Font
-								// constructor rejects with an exception.
+								// constructor rejects, so no names are drawn then.
 								g.DrawString(f.name, new Font("Arial", (legendSize / 3)), new SolidBrush(f.pen.Color), 0, 0, sfYlabels1);
 								g.ResetTransform();
 							}
@@ -419,7 +422,7 @@ namespace Utilities {
 							// xIndex counts labels so that entry n of SubXValues replaces the nth
 							// numeric label.
 							int xIndex = 0;
-							for(double xLabel = x_min; xLabel <= maxXlabels; xLabel += x_step, xIndex++){
+							for(double xLabel = x_min; x_step > 0 && xLabel <= maxXlabels; xLabel += x_step, xIndex++){
 								if(x_min > 0)
 									x = leftMargin + (int)((xLabel - x_min) / xSpan * drawWidth);
 								else
@@ -445,7 +448,7 @@ namespace Utilities {
 
 							//Draw Y axis labels
 							double maxYLabel =  y_step / 2 + y_max;
-							for(double yLabel = y_min; yLabel <= maxYLabel; yLabel += y_step){
+							for(double yLabel = y_min; y_step > 0 && yLabel <= maxYLabel; yLabel += y_step){
 								y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 								// This subtraction is applied for any y_min, positive or negative,
 								// so y_min always maps to the bottom of the plot box.
@@ -553,23 +556,23 @@ namespace Utilities {
 							if(penLegendBound != null)		g.DrawRectangle(penLegendBound, Width - rightMargin / 2 - legendSize, topMargin, legendSize, drawHeight);//Legend Outline
 
 							//Draw X axis labels
-							for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+							for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 								// In the Right layout, label columns are scaled across drawWidth
-								// minus rightMargin, not minus legendSize, so labels and series
-								// use different widths.
-								x = leftMargin + (int)(xLabel / xSpan * (drawWidth - rightMargin));
+								// minus legendSize, the width of the plot box, as the series are,
+								// so labels, gridlines and series line up.
+								x = leftMargin + (int)(xLabel / xSpan * (drawWidth - legendSize));
 								g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, Height - bottomMargin / 2 + 3, sfXlabels2);
 								if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight);
 
-								if(x > drawWidth - rightMargin + leftMargin)break;
+								if(x > drawWidth - legendSize + leftMargin)break;
 							}
 
 							//Draw Y axis labels
-							for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+							for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 								y = topMargin + (int)(yLabel / ySpan * drawHeight);
 								if(y_min < 0) y -= (int)(y_min / ySpan * drawHeight);
 								g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - y, sfYlabels2);
-								if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, y, leftMargin + drawWidth - legendSize, y);
+								if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, Height - y, leftMargin + drawWidth - legendSize, Height - y);
 								if(y > drawHeight + topMargin)break;
 							}
 
@@ -611,7 +614,7 @@ namespace Utilities {
 							}
 
 							//Draw names of functions
-							for(int i = 0; i < Functions.Count; i++) {
+							for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 								Function f = (Function)Functions[i];
 								// Right-side legend names are rotated 90 degrees so they read top
 								// to bottom, starting 10 pixels below topMargin.
@@ -643,7 +646,7 @@ namespace Utilities {
 							if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin, Height - bottomMargin / 2 - legendSize, drawWidth, legendSize);//Legend Outline
 
 							//Draw X axis labels
-							for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+							for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 								x = leftMargin + (int)(xLabel / xSpan * drawWidth);
 								// With the legend at the bottom, the X labels and the X title go
 								// above the plot box instead.
@@ -653,7 +656,7 @@ namespace Utilities {
 							}
 
 							//Draw Y axis labels
-							for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+							for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 								y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 								if(y_min < 0)	y -= (int)(y_min / ySpan * (drawHeight - legendSize));
 								// legendSize is subtracted so the Y scale ends at the top of the
@@ -702,7 +705,7 @@ namespace Utilities {
 							}
 
 							//Draw names of functions
-							for(int i = 0; i < Functions.Count; i++) {
+							for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 								Function f = (Function)Functions[i];
 								g.DrawString(f.name, new Font("Arial", (legendSize / 3)), 
 									new SolidBrush(f.pen.Color), 
@@ -772,7 +775,7 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin / 2, topMargin, legendSize, drawHeight);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + legendSize + (int)(xLabel / xSpan * (drawWidth - legendSize));
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, Height - bottomMargin / 2 + 3, sfXlabels2);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight);
@@ -781,11 +784,11 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * drawHeight);
 							if(y_min < 0) y -= (int)((y_min) / ySpan * drawHeight);
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, Width - rightMargin + 1, Height - y, sfYlabels1);
-							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, y, leftMargin + drawWidth, y);
+							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, Height - y, leftMargin + drawWidth, Height - y);
 
 							if(y > drawHeight + topMargin)break;
 						}
@@ -833,7 +836,7 @@ namespace Utilities {
 							}
 						}
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.TranslateTransform(legendSize / 2 + leftMargin / 2, Height - bottomMargin - 10 - i * (drawHeight / Functions.Count));
 							g.RotateTransform(-90);
@@ -863,7 +866,7 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin, topMargin / 2, drawWidth, legendSize);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + (int)(xLabel / xSpan * drawWidth);
 
 							if(x_min < 0)x -= (int)(x_min / xSpan * drawWidth);
@@ -876,7 +879,7 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 							if(y_min < 0) y -= (int)((y_min) / ySpan * (drawHeight - legendSize));
 							g.DrawString(yLabel == (int)yLabel ? string.Format("{0}", yLabel) : string.Format("{0:F2}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - y, sfYlabels2);
@@ -956,20 +959,20 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, Width - rightMargin / 2 - legendSize, topMargin, legendSize, drawHeight);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
-							x = leftMargin + (int)(xLabel / xSpan * (drawWidth - rightMargin));
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
+							x = leftMargin + (int)(xLabel / xSpan * (drawWidth - legendSize));
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, Height - bottomMargin / 2 + 3, sfXlabels2);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight);
 
-							if(x > drawWidth - rightMargin + leftMargin)break;
+							if(x > drawWidth - legendSize + leftMargin)break;
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * drawHeight);
 							if(y_min < 0) y -= (int)(y_min / ySpan * drawHeight);
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - y, sfYlabels2);
-							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, y, leftMargin + drawWidth - legendSize, y);
+							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, Height - y, leftMargin + drawWidth - legendSize, Height - y);
 							if(y > drawHeight + topMargin)break;
 						}
 
@@ -1011,7 +1014,7 @@ namespace Utilities {
 						}
 
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.TranslateTransform(Width - legendSize / 2 - rightMargin / 2, topMargin + 10 + i * (drawHeight / Functions.Count));
 							g.RotateTransform(90);
@@ -1041,7 +1044,7 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin, Height - bottomMargin / 2 - legendSize, drawWidth, legendSize);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + (int)(xLabel / xSpan * drawWidth);
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, topMargin / 2, sfXlabels1);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight - legendSize);
@@ -1049,7 +1052,7 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 							if(y_min < 0)	y -= (int)(y_min / ySpan * (drawHeight - legendSize));
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - legendSize - y, sfYlabels2);
@@ -1095,7 +1098,7 @@ namespace Utilities {
 						}
 
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.DrawString(f.name, new Font("Arial", (legendSize / 3)), 
 								new SolidBrush(f.pen.Color), 
@@ -1154,7 +1157,7 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin / 2, topMargin, legendSize, drawHeight);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + legendSize + (int)(xLabel / xSpan * (drawWidth - legendSize));
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, Height - bottomMargin / 2 + 3, sfXlabels2);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight);
@@ -1163,11 +1166,11 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * drawHeight);
 							if(y_min < 0) y -= (int)((y_min) / ySpan * drawHeight);
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, Width - rightMargin + 1, Height - y, sfYlabels1);
-							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, y, leftMargin + drawWidth, y);
+							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + legendSize + 1, Height - y, leftMargin + drawWidth, Height - y);
 
 							if(y > drawHeight + topMargin)break;
 						}
@@ -1209,7 +1212,7 @@ namespace Utilities {
 							}
 						}
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.TranslateTransform(legendSize / 2 + leftMargin / 2, Height - bottomMargin - 10 - i * (drawHeight / Functions.Count));
 							g.RotateTransform(-90);
@@ -1240,7 +1243,7 @@ namespace Utilities {
 
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + (int)(xLabel / xSpan * drawWidth);
 							
 							if(x_min < 0)x -= (int)(x_min / xSpan * drawWidth);
@@ -1252,7 +1255,7 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 							if(y_min < 0) y -= (int)((y_min) / ySpan * (drawHeight - legendSize));
 							g.DrawString(yLabel == (int)yLabel ? string.Format("{0}", yLabel) : string.Format("{0:F2}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - y, sfYlabels2);
@@ -1332,20 +1335,20 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, Width - rightMargin / 2 - legendSize, topMargin, legendSize, drawHeight);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
-							x = leftMargin + (int)(xLabel / xSpan * (drawWidth - rightMargin));
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
+							x = leftMargin + (int)(xLabel / xSpan * (drawWidth - legendSize));
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, Height - bottomMargin / 2 + 3, sfXlabels2);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight);
 
-							if(x > drawWidth - rightMargin + leftMargin)break;
+							if(x > drawWidth - legendSize + leftMargin)break;
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * drawHeight);
 							if(y_min < 0) y -= (int)(y_min / ySpan * drawHeight);
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - y, sfYlabels2);
-							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, y, leftMargin + drawWidth - legendSize, y);
+							if(penIntervals != null && yLabel > y_min && yLabel < y_max) g.DrawLine(penIntervals, leftMargin + 1, Height - y, leftMargin + drawWidth - legendSize, Height - y);
 							if(y > drawHeight + topMargin)break;
 						}
 
@@ -1387,7 +1390,7 @@ namespace Utilities {
 						}
 
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.TranslateTransform(Width - legendSize / 2 - rightMargin / 2, topMargin + 10 + i * (drawHeight / Functions.Count));
 							g.RotateTransform(90);
@@ -1417,7 +1420,7 @@ namespace Utilities {
 						if(penLegendBound != null)		g.DrawRectangle(penLegendBound, leftMargin, Height - bottomMargin / 2 - legendSize, drawWidth, legendSize);//Legend Outline
 
 						//Draw X axis labels
-						for(double xLabel = x_min; xLabel <= x_max; xLabel += x_step){
+						for(double xLabel = x_min; x_step > 0 && xLabel <= x_max; xLabel += x_step){
 							x = leftMargin + (int)(xLabel / xSpan * drawWidth);
 							g.DrawString(string.Format("{0}", xLabel), fntLabels, Brushes.Black, x, topMargin / 2, sfXlabels1);
 							if(penIntervals != null && xLabel > x_min && xLabel < x_max) g.DrawLine(penIntervals, x, topMargin + 1, x, topMargin + drawHeight - legendSize);
@@ -1425,7 +1428,7 @@ namespace Utilities {
 						}
 
 						//Draw Y axis labels
-						for(double yLabel = y_min; yLabel <= y_max; yLabel += y_step){
+						for(double yLabel = y_min; y_step > 0 && yLabel <= y_max; yLabel += y_step){
 							y = topMargin + (int)(yLabel / ySpan * (drawHeight - legendSize));
 							if(y_min < 0)	y -= (int)(y_min / ySpan * (drawHeight - legendSize));
 							g.DrawString(string.Format("{0}", yLabel), fntLabels, Brushes.Black, leftMargin, Height - legendSize - y, sfYlabels2);
@@ -1471,7 +1474,7 @@ namespace Utilities {
 						}
 
 						//Draw names of functions
-						for(int i = 0; i < Functions.Count; i++) {
+						for(int i = 0; legendSize / 3 > 0 && i < Functions.Count; i++) {
 							Function f = (Function)Functions[i];
 							g.DrawString(f.name, new Font("Arial", (legendSize / 3)), 
 								new SolidBrush(f.pen.Color), 

@@ -1064,6 +1064,7 @@ namespace VirtestApp
 			// stays readable on the ActiveCaption background.
 			Rectangle r = new Rectangle(2, 0, btnDefaultDevice.Width - 2, btnDefaultDevice.Height);
 			g.DrawString("Default device", btnDefaultDevice.Font, btnDefaultDevice.Focused ? SystemBrushes.ActiveCaptionText : SystemBrushes.WindowText, r, stringFormat);
+			stringFormat.Dispose();
 		}
 
 		private void InitGraph()
@@ -1350,8 +1351,9 @@ namespace VirtestApp
 					float step = Math.Abs(aflOriginalX[aflOriginalX.Length - 1] - aflOriginalX[0]) / 50;
 					ArrayList alGraphXs = new ArrayList(0);
 					// Sampling starts at 0, not at the first node, and stops at the last node. For
-					// 0..40 this gives about 51 points, depending on float accumulation.
-					for (float x = 0; x <= aflOriginalX[aflOriginalX.Length - 1]; x += step)
+					// 0..40 this gives about 51 points, depending on float accumulation. Nodes all
+					// at one frequency give step 0: no points are taken and no curve is drawn.
+					for (float x = 0; step > 0 && x <= aflOriginalX[aflOriginalX.Length - 1]; x += step)
 					{
 						alGraphXs.Add(x);
 					}
@@ -1385,11 +1387,12 @@ namespace VirtestApp
 		/// so that it can hit a node exactly. Example with nodes (0,1) and (40,0) at x=10: a=10,
 		/// kx=-0.025, dy=-0.25, result 0.75. If no node or segment matches, the input x is returned
 		/// unchanged.
+		/// A rounded x is kept at or below the last node, which has no segment after it.
 		/// </summary>
 		private float Approx(float fl)
 		{
 			float breturn = fl;
-			fl = (float)Math.Round(fl, 1);
+			fl = (float)Math.Min(Math.Round(fl, 1), aflOriginalX[aflOriginalX.Length - 1]);
 			// iterate points
 			for (int j = 0; j < aflOriginalY.Length; j++)
 			{

@@ -826,7 +826,10 @@ namespace VirtestApp
 				dsConfig.AcceptChanges();
 				dsConfig.WriteXml(Path.Combine(Application.StartupPath, "config.xml"), XmlWriteMode.WriteSchema);
 			}
-			catch {}
+			catch (Exception ex)
+			{
+				MessageBox.Show(this, "Settings could not be saved: " + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		private void ApplyGeneralSettings()
@@ -993,17 +996,19 @@ namespace VirtestApp
 				// Load palette
 				try
 				{
-					FileStream input = new FileStream((string)dsConfig.Tables["General"].Rows[0]["PaletteFile"], FileMode.Open);
-					BinaryReader reader = new BinaryReader(input);
-					// The first 24 bytes are skipped. Then 256 entries of 4 bytes each are read,
-					// and the first three bytes of each entry become R, G and B.
-					reader.ReadBytes(24);
-					// Read the palette
-					byte[] y = reader.ReadBytes(1024);
-					Color[] colors = new Color[256];
-					for (int i=0; i<colors.Length; i++)
-						colors[i] = Color.FromArgb(y[i*4], y[i*4+1], y[i*4+2]);
-					tubePreviewCtl.LoadPalette(colors);
+					using (FileStream input = new FileStream((string)dsConfig.Tables["General"].Rows[0]["PaletteFile"], FileMode.Open, FileAccess.Read))
+					{
+						BinaryReader reader = new BinaryReader(input);
+						// The first 24 bytes are skipped. Then 256 entries of 4 bytes each are read,
+						// and the first three bytes of each entry become R, G and B.
+						reader.ReadBytes(24);
+						// Read the palette
+						byte[] y = reader.ReadBytes(1024);
+						Color[] colors = new Color[256];
+						for (int i=0; i<colors.Length; i++)
+							colors[i] = Color.FromArgb(y[i*4], y[i*4+1], y[i*4+2]);
+						tubePreviewCtl.LoadPalette(colors);
+					}
 				}
 				catch {}
 
@@ -1346,6 +1351,10 @@ namespace VirtestApp
 				format.LineAlignment = StringAlignment.Far;
 				gph.DrawString(string.Format("{0:F0}", Math.Pow(10.0, minGainScale)), fontSmall, SystemBrushes.ControlText, trkLuminanceGain.Right+5, trkLuminanceGain.Bottom-5, format);
 			}
+			format.Dispose();
+			fontSmaller.Dispose();
+			fontSmall.Dispose();
+			fontNormal.Dispose();
 		}
 
 		private void panControl_Resize(object sender, System.EventArgs e)
@@ -1358,6 +1367,7 @@ namespace VirtestApp
 			Graphics gph = e.Graphics;
 			LinearGradientBrush br = new LinearGradientBrush( splitter1.ClientRectangle, panControl.BackColor, panPreview.BackColor, LinearGradientMode.Horizontal);
 			gph.FillRectangle(br, splitter1.ClientRectangle);
+			br.Dispose();
 		}
 
 		private void tbxLightIntensity_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
@@ -1449,7 +1459,9 @@ namespace VirtestApp
 		{
 			SetupTube(false);
 			ApplyParameters();
-			LoadDevices(cbxDevice.SelectedIndex);
+			// LoadDevices reselects by row Id, as in ads_Closed.
+			object rowId = TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "Id");
+			LoadDevices(rowId == null ? -1 : (int)rowId);
 		}
 
 		private void miTarget_Click(object sender, System.EventArgs e)
@@ -1601,16 +1613,20 @@ namespace VirtestApp
 		{
 			Graphics gph = e.Graphics;
 			gph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-			gph.DrawString("Live view", new Font("Sans serif", 12, FontStyle.Bold), Brushes.Black, 9, 9);
-			gph.DrawString("Live view", new Font("Sans serif", 12, FontStyle.Bold), Brushes.White, 8, 8);
+			Font font = new Font("Sans serif", 12, FontStyle.Bold);
+			gph.DrawString("Live view", font, Brushes.Black, 9, 9);
+			gph.DrawString("Live view", font, Brushes.White, 8, 8);
+			font.Dispose();
 		}
 
 		private void panMultiView_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			Graphics gph = e.Graphics;
 			gph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-			gph.DrawString("Multiple view", new Font("Sans serif", 12, FontStyle.Bold), Brushes.Black, 9, 9);
-			gph.DrawString("Multiple view", new Font("Sans serif", 12, FontStyle.Bold), Brushes.White, 8, 8);
+			Font font = new Font("Sans serif", 12, FontStyle.Bold);
+			gph.DrawString("Multiple view", font, Brushes.Black, 9, 9);
+			gph.DrawString("Multiple view", font, Brushes.White, 8, 8);
+			font.Dispose();
 		}
 
 		private void btnGenerateSeqs_Click(object sender, System.EventArgs e)

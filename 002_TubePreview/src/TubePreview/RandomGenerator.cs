@@ -32,6 +32,9 @@ namespace TubePreview
 			double q = 0F;
 
 			jsr ^= seed;
+			// A zero state would stay zero, so the seed that clears it takes seed 0's state.
+			if(jsr == 0)
+				jsr = 123456789;
 
 			q = vn / Math.Exp(-.5*dn*dn);
 			// kn[0] compares against the base strip, whose width q includes the tail area beyond
@@ -65,8 +68,9 @@ namespace TubePreview
 			iz = hz & 127;
 
 			// Fast path: the sample lies inside the rectangle of layer iz and is accepted without
-			// any exponential.
-			double normal_value = Math.Abs(hz) < kn[iz] ? hz*wn[iz] : Nfix();
+			// any exponential. The magnitude is taken as a long, since int.MinValue has none in an
+			// int.
+			double normal_value = Math.Abs((long)hz) < kn[iz] ? hz*wn[iz] : Nfix();
 
 			return normal_value * std + ave;
 		}
@@ -110,7 +114,7 @@ namespace TubePreview
 				hz = SHR3();
 				iz = (hz & 127);
 			}
-			while (Math.Abs(hz) >= kn[iz]);
+			while (Math.Abs((long)hz) >= kn[iz]);
 
 			return (hz * wn[iz]);
 		}
@@ -119,9 +123,10 @@ namespace TubePreview
 		{
 			jz = jsr;
 			// Shifts of 13, 17 and 5 form a full-period xorshift; a zero state would stay zero
-			// forever.
+			// forever. The right shift is unsigned, as an arithmetic one would always clear the
+			// top bit.
 			jsr ^= jsr << 13;
-			jsr ^= jsr >> 17;
+			jsr ^= (int)((uint)jsr >> 17);
 			jsr ^= jsr << 5;
 
 			return jz + jsr;

@@ -138,7 +138,8 @@ namespace TubePreview
 		{
 			if(disposing)
 			{   if(components != null)
-				components.Dispose();}
+					components.Dispose();
+				tmFrameCounter.Dispose();}
 			base.Dispose(disposing);
 			// Clearing the state ends the frame loop, which checks it on every pass.
 			if(enPreviewState != PreviewStates.Stopped)
@@ -453,7 +454,9 @@ namespace TubePreview
 					iFrameCount++;
 				}
 				catch
-				{}
+				{
+					Thread.Sleep(1);
+				}
 			}
 		}
 
@@ -547,8 +550,9 @@ namespace TubePreview
 		{
 			float result = fl;
 			// Rounding to one decimal means queries fall on a 0.1 grid, so measured X values
-			// should lie on it.
-			fl = (float)Math.Round((double)fl, 1);
+			// should lie on it. A query never rounds past the last measured X, which has no
+			// segment after it.
+			fl = (float)Math.Min(Math.Round((double)fl, 1), aflOriginalX[aflOriginalX.Length - 1]);
 
 			for(int i = 0; i < aflOriginalY.Length; i++)
 			{
