@@ -510,6 +510,8 @@ namespace Utilities {
 											Height - bottomMargin - (int)(f.YValues[0] / ySpan * (drawHeight - legendSize)) + 1) :
 											new Point((int)((f.XValues[0]) / xSpan * drawWidth) + leftMargin + 1,
 											Height - bottomMargin - (int)(f.YValues[0] / ySpan * (drawHeight - legendSize)) + 1);
+										// The same shift as for a line series, so the point sits on the Y scale.
+										drawAt.Y += (int)(y_min / ySpan * (drawHeight - legendSize));
 
 										// The fill uses the series color at alpha 100 out of 255,
 										// so the gridlines stay visible through the marker.
