@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.IO;
 using System.IO.Ports;
+using Utilities;
 
 namespace VirtestApp
 {
@@ -15,7 +16,7 @@ namespace VirtestApp
 		public event EventHandler Apply;
 
 		private DataSet dsConfig;
-		private Utilities.GraphCtl graphCtl;
+		private GraphCtl graphCtl;
 		private int rowIndex = -1;
 
 		#region Designer generated code
@@ -1071,7 +1072,7 @@ namespace VirtestApp
 		{
 			try
 			{
-				graphCtl = new Utilities.GraphCtl();
+				graphCtl = new GraphCtl();
 				graphCtl.Dock = DockStyle.Fill;
 				graphCtl.AntiAlias = true;
 				
@@ -1366,7 +1367,7 @@ namespace VirtestApp
 					}
 					graphCtl.XMin = graphXs[0];
 					graphCtl.XMax = graphXs[graphXs.Length - 1];
-					Utilities.Function mtf = new Utilities.Function();
+					Function mtf = new Function();
 					mtf.name = "MTF graph";
 					mtf.pen = Pens.Blue;
 					mtf.XValues = graphXs;
