@@ -79,7 +79,7 @@ namespace TubePreview
 
 		private ComplexF[] acfSignals;
 
-		private float fMatrixLength = (float)1/65536;
+		private float fInverseMatrixLength = (float)1/65536;
 		private float[] aflMtfData = new float[256 * 256];
 
 		private bool bApplyMtf = false;

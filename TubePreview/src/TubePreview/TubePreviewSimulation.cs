@@ -111,7 +111,7 @@ namespace TubePreview
 				}
 				Fourier.FFT2(acfSignals, iScreenWidth, iScreenHeight, FourierDirection.Backward);
 				for(int i=0; i<length; i++)
-					aflMicrochannels[i] = acfSignals[i].Re * fMatrixLength;
+					aflMicrochannels[i] = acfSignals[i].Re * fInverseMatrixLength;
 			}
 
 			// Into the frame, one byte a pixel

@@ -1392,24 +1392,24 @@ namespace VirtestApp
 		/// </summary>
 		private float Approx(float fl)
 		{
-			float breturn = fl;
+			float result = fl;
 			fl = (float)Math.Min(Math.Round(fl, 1), aflOriginalX[aflOriginalX.Length - 1]);
 			// iterate points
 			for (int j = 0; j < aflOriginalY.Length; j++)
 			{
 				if (aflOriginalX[j] == fl)
 				{
-					breturn = aflOriginalY[j];
+					result = aflOriginalY[j];
 				}
 				else if (fl > aflOriginalX[j] && fl < aflOriginalX[j + 1])
 				{
 					float a = (fl - aflOriginalX[j]);
 					float kx = (aflOriginalY[j + 1] - aflOriginalY[j]) / (aflOriginalX[j + 1] - aflOriginalX[j]);
 					float dy = kx * a;
-					breturn = dy + aflOriginalY[j];
+					result = dy + aflOriginalY[j];
 				}
 			}
-			return breturn;
+			return result;
 		}
 
 		float[] aflOriginalX, aflOriginalY, graphXs, graphYs;

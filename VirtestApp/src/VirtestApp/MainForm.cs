@@ -331,7 +331,7 @@ namespace VirtestApp
 			this.pbxInfraLogo2.TabIndex = 10;
 			this.pbxInfraLogo2.TabStop = false;
 			this.toolTip1.SetToolTip(this.pbxInfraLogo2, "www.obtarix.com");
-			this.pbxInfraLogo2.Click += new System.EventHandler(this.pictureBox1_Click);
+			this.pbxInfraLogo2.Click += new System.EventHandler(this.pbxInfraLogo_Click);
 			// 
 			// pbxInfraLogo1
 			// 
@@ -345,7 +345,7 @@ namespace VirtestApp
 			this.pbxInfraLogo1.TabIndex = 9;
 			this.pbxInfraLogo1.TabStop = false;
 			this.toolTip1.SetToolTip(this.pbxInfraLogo1, "www.obtarix.com");
-			this.pbxInfraLogo1.Click += new System.EventHandler(this.pictureBox1_Click);
+			this.pbxInfraLogo1.Click += new System.EventHandler(this.pbxInfraLogo_Click);
 			// 
 			// splitter1
 			// 
@@ -1003,10 +1003,10 @@ namespace VirtestApp
 						// and the first three bytes of each entry become R, G and B.
 						reader.ReadBytes(24);
 						// Read the palette
-						byte[] y = reader.ReadBytes(1024);
+						byte[] entries = reader.ReadBytes(1024);
 						Color[] colors = new Color[256];
 						for (int i=0; i<colors.Length; i++)
-							colors[i] = Color.FromArgb(y[i*4], y[i*4+1], y[i*4+2]);
+							colors[i] = Color.FromArgb(entries[i*4], entries[i*4+1], entries[i*4+2]);
 						tubePreviewCtl.LoadPalette(colors);
 					}
 				}
@@ -1835,7 +1835,7 @@ namespace VirtestApp
 			catch{}
 		}
 
-		private void pictureBox1_Click(object sender, System.EventArgs e)
+		private void pbxInfraLogo_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
