@@ -79,8 +79,8 @@ namespace TubePreview
 
 		private ComplexF[] acfSignals;
 
-		private float fInverseMatrixLength = (float)1/65536;
-		private float[] aflMtfData = new float[256 * 256];
+		private float fInverseMatrixLength = 1f/(iScreenWidth*iScreenHeight);
+		private float[] aflMtfData = new float[iScreenWidth * iScreenHeight];
 
 		private bool bApplyMtf = false;
 		private bool bApplyTarget = false;
@@ -125,7 +125,7 @@ namespace TubePreview
 			obRandom = new Random(seed);
 
 			// Target defaults to all ones so applying it leaves the picture unchanged.
-			aflTargetMatrix = new float[256*256];
+			aflTargetMatrix = new float[iScreenWidth*iScreenHeight];
 			for(int i=0; i<aflTargetMatrix.Length; i++)
 				aflTargetMatrix[i] = 1;
 			// Set intensity before size so the size setter computes from both values; each setter
@@ -191,10 +191,10 @@ namespace TubePreview
 				// Mean photons scale with channel area and linearly with intensity, e.g. size 10,
 				// intensity 50, model 200 gives 4*200*50/100 = 400.
 				lnPhotonAverage = (long)(Math.Pow((double)(uiMicrochannelSize) / 5,2)*
-					((long)lnPhotonNumber_100_5_av * (long)uiIntensityLevel) / 100);
+					(lnPhotonNumber_100_5_av * uiIntensityLevel) / 100);
 				// Deviation scales with channel size and the square root of intensity, e.g. size
 				// 10, intensity 400 gives 5*2*2 = 20.
-				iPhotonStd = (int)((double)iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
+				iPhotonStd = (int)(iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
 					Math.Sqrt((double)(uiIntensityLevel) / 100));
 				// A change of input re-arms gain correction only when automatic gain is on.
 				bGainCorrect = bAutoGain;
@@ -210,16 +210,16 @@ namespace TubePreview
 			set{
 				uiMicrochannelSize = value;
 				lnPhotonAverage = (long)(Math.Pow((double)(uiMicrochannelSize) / 5,2)*
-					((long)lnPhotonNumber_100_5_av * (long)uiIntensityLevel) / 100);
-				iPhotonStd = (int)((double)iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
+					(lnPhotonNumber_100_5_av * uiIntensityLevel) / 100);
+				iPhotonStd = (int)(iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
 					Math.Sqrt((double)(uiIntensityLevel) / 100));
 				// Per-pixel brightness term: model photons over 65536 pixels at size squared over
 				// 25, times mean gain and EBI over 100.
-				flEbiTerm = (float)((float)((long)lnPhotonNumber_100_5_av*
-					(long)uiMicrochannelSize*(long)uiMicrochannelSize)/(65536*25d))*flLuminanceGainAverage*flEbi / 100;
+				flEbiTerm = (float)((float)(lnPhotonNumber_100_5_av*
+					uiMicrochannelSize*uiMicrochannelSize)/(iScreenWidth*iScreenHeight*25d))*flLuminanceGainAverage*flEbi / 100;
 				// Sampling step of the response curve grows with channel size, e.g. size 5 gives
 				// 0.005.
-				dbDistCoeff = (double)uiMicrochannelSize*0.001;
+				dbDistCoeff = uiMicrochannelSize*0.001;
 				// Before any curve has been loaded the stored arrays are null and the rebuild
 				// throws, which is ignored here.
 				try
@@ -244,11 +244,11 @@ namespace TubePreview
 			{
 				lnPhotonNumber_100_5_av = value;
 				lnPhotonAverage = (long)(Math.Pow((double)(uiMicrochannelSize) / 5,2)*
-					((long)lnPhotonNumber_100_5_av * (long)uiIntensityLevel) / 100);
-				iPhotonStd = (int)((double)iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
+					(lnPhotonNumber_100_5_av * uiIntensityLevel) / 100);
+				iPhotonStd = (int)(iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
 					Math.Sqrt((double)(uiIntensityLevel) / 100));
-				flEbiTerm = (float)((float)((long)lnPhotonNumber_100_5_av*
-					(long)uiMicrochannelSize*(long)uiMicrochannelSize)/(65536*25d))*flLuminanceGainAverage*flEbi / 100;
+				flEbiTerm = (float)((float)(lnPhotonNumber_100_5_av*
+					uiMicrochannelSize*uiMicrochannelSize)/(iScreenWidth*iScreenHeight*25d))*flLuminanceGainAverage*flEbi / 100;
 			}
 		}
 
@@ -259,8 +259,8 @@ namespace TubePreview
 			{
 				iPhotonNumber_100_5_std = value;
 				lnPhotonAverage = (long)(Math.Pow((double)(uiMicrochannelSize) / 5,2)*
-					((long)lnPhotonNumber_100_5_av * (long)uiIntensityLevel) / 100);
-				iPhotonStd = (int)((double)iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
+					(lnPhotonNumber_100_5_av * uiIntensityLevel) / 100);
+				iPhotonStd = (int)(iPhotonNumber_100_5_std * ((double)(uiMicrochannelSize) / 5) *
 					Math.Sqrt((double)(uiIntensityLevel) / 100));
 			}
 		}
@@ -273,8 +273,8 @@ namespace TubePreview
 				flLuminanceGainAverage = value;
 				// Deviation is kept proportional to the mean gain, so both setters refresh it.
 				flLuminanceGainDeviation = flLuminanceGainAverage*flLuminanceCoefficient;
-				flEbiTerm = (float)((float)((long)lnPhotonNumber_100_5_av*
-					(long)uiMicrochannelSize*(long)uiMicrochannelSize)/(65536*25d))*flLuminanceGainAverage*flEbi / 100;
+				flEbiTerm = (float)((float)(lnPhotonNumber_100_5_av*
+					uiMicrochannelSize*uiMicrochannelSize)/(iScreenWidth*iScreenHeight*25d))*flLuminanceGainAverage*flEbi / 100;
 			}
 		}
 
@@ -314,8 +314,8 @@ namespace TubePreview
 			set
 			{
 				flEbi = value;
-				flEbiTerm = (float)((float)((long)lnPhotonNumber_100_5_av*
-					(long)uiMicrochannelSize*(long)uiMicrochannelSize)/(65536*25d))*flLuminanceGainAverage*flEbi / 100;
+				flEbiTerm = (float)((float)(lnPhotonNumber_100_5_av*
+					uiMicrochannelSize*uiMicrochannelSize)/(iScreenWidth*iScreenHeight*25d))*flLuminanceGainAverage*flEbi / 100;
 			}
 		}
 
@@ -519,16 +519,16 @@ namespace TubePreview
 			int half = length;
 			// Swapping quadrants moves the centre to index 0, the layout an unshifted Fourier
 			// transform expects.
-			int quarter = half * 256;
+			int quarter = half * iScreenWidth;
 
 			for(int i = 0; i < half; i++)
 			{
 				for(int j = 0; j < half; j++)
 				{
-					aflMtfData[quarter +   0 + 256 * i + j + half] = matrix[j, i];
-					aflMtfData[quarter +   0 + 256 * i + j] = matrix[j + half, i];
-					aflMtfData[        0 + 256 * i + j + half] = matrix[j, i + half];
-					aflMtfData[        0 + 256 * i + j] = matrix[j + half, i + half];
+					aflMtfData[quarter +   0 + iScreenWidth * i + j + half] = matrix[j, i];
+					aflMtfData[quarter +   0 + iScreenWidth * i + j] = matrix[j + half, i];
+					aflMtfData[        0 + iScreenWidth * i + j + half] = matrix[j, i + half];
+					aflMtfData[        0 + iScreenWidth * i + j] = matrix[j + half, i + half];
 				}
 			}
 		}
@@ -552,7 +552,7 @@ namespace TubePreview
 			// Rounding to one decimal means queries fall on a 0.1 grid, so measured X values
 			// should lie on it. A query never rounds past the last measured X, which has no
 			// segment after it.
-			fl = (float)Math.Min(Math.Round((double)fl, 1), aflOriginalX[aflOriginalX.Length - 1]);
+			fl = (float)Math.Min(Math.Round(fl, 1), aflOriginalX[aflOriginalX.Length - 1]);
 
 			for(int i = 0; i < aflOriginalY.Length; i++)
 			{

@@ -1225,9 +1225,9 @@ namespace VirtestApp
 				else
 				{
 					// fill 0
-					dsConfig.Tables["MtfChar"].Rows.Add(new object[] { DBNull.Value, (float)0.0, (float)1, true});
+					dsConfig.Tables["MtfChar"].Rows.Add(new object[] { DBNull.Value, 0f, 1f, true});
 					// fill 40
-					dsConfig.Tables["MtfChar"].Rows.Add(new object[] { DBNull.Value, (float)40, (float)0, true});
+					dsConfig.Tables["MtfChar"].Rows.Add(new object[] { DBNull.Value, 40f, 0f, true});
 
 					// The two new nodes are Added rows, so the view can now find them. Running the
 					// click again binds the grid and draws the curve.
@@ -1312,9 +1312,9 @@ namespace VirtestApp
 				else
 				{
 					// start x = 0, value 1
-					dsConfig.Tables["MtfChar"].Rows.Add(new object[] {id, (float)0.0, (float)1, true});
+					dsConfig.Tables["MtfChar"].Rows.Add(new object[] {id, 0f, 1f, true});
 					// x = 40, value 0
-					dsConfig.Tables["MtfChar"].Rows.Add(new object[] {id, (float)40, (float)0, true});
+					dsConfig.Tables["MtfChar"].Rows.Add(new object[] {id, 40f, 0f, true});
 
 					// Re-entering after seeding the two nodes lets the view, now non-empty, bind
 					// the grid and draw. StoreCurrentDevice runs again here, but rowIndex already
@@ -1448,7 +1448,7 @@ namespace VirtestApp
 				{
 					if ((bool)dr["Attached"] == false)
 					{
-						dr["DeviceId"] = lviDevices.SelectedItems.Count > 0 ? (object)(int)lviDevices.SelectedItems[0].Tag : DBNull.Value;
+						dr["DeviceId"] = lviDevices.SelectedItems.Count > 0 ? lviDevices.SelectedItems[0].Tag : DBNull.Value;
 						dr["Attached"] = true;
 					}
 				}
@@ -1506,7 +1506,7 @@ namespace VirtestApp
 		
 		private void btnOk_Click(object sender, System.EventArgs e)
 		{// store changes
-			MainForm.TryStoring(dsConfig, lviDevices.SelectedItems.Count > 0 ? (object)(int)lviDevices.SelectedItems[0].Tag : DBNull.Value, "General", 0, "SelectedDeviceSettings");
+			MainForm.TryStoring(dsConfig, lviDevices.SelectedItems.Count > 0 ? lviDevices.SelectedItems[0].Tag : DBNull.Value, "General", 0, "SelectedDeviceSettings");
 
 			StoreCurrentDevice();
 			// close

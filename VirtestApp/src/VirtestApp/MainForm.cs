@@ -947,8 +947,8 @@ namespace VirtestApp
 		private void ApplyParameters()
 		{
 			// Loading light intensity and gain parameters
-			minLightScale = Math.Log10((double)(uint)TryGetting(dsConfig, "General", 0, "LightMin"));
-			maxLightScale = Math.Log10((double)(uint)TryGetting(dsConfig, "General", 0, "LightMax"));
+			minLightScale = Math.Log10((uint)TryGetting(dsConfig, "General", 0, "LightMin"));
+			maxLightScale = Math.Log10((uint)TryGetting(dsConfig, "General", 0, "LightMax"));
 			trkLightIntensity_ValueChanged(trkLightIntensity, new EventArgs());
 			panControl.Invalidate();
 		}
@@ -1027,8 +1027,8 @@ namespace VirtestApp
 					chkAutoGain.Checked = (bool)TryGetting(dsConfig, "DefaultDevice", 0, "AutoGain");
 					tubePreviewCtl.AgcMinLevel = (byte)TryGetting(dsConfig, "DefaultDevice", 0, "AgcMin");
 					tubePreviewCtl.AgcMaxLevel = (byte)TryGetting(dsConfig, "DefaultDevice", 0, "AgcMax");
-					tubePreviewCtl.MinimumLuminanceGain = (float)(uint)TryGetting(dsConfig, "DefaultDevice", 0, "GainMin");
-					tubePreviewCtl.MaximumLuminanceGain = (float)(uint)TryGetting(dsConfig, "DefaultDevice", 0, "GainMax");
+					tubePreviewCtl.MinimumLuminanceGain = (uint)TryGetting(dsConfig, "DefaultDevice", 0, "GainMin");
+					tubePreviewCtl.MaximumLuminanceGain = (uint)TryGetting(dsConfig, "DefaultDevice", 0, "GainMax");
 					minGainScale = Math.Log10(tubePreviewCtl.MinimumLuminanceGain);
 					maxGainScale = Math.Log10(tubePreviewCtl.MaximumLuminanceGain);
 					trkLuminanceGain_ValueChanged(trkLuminanceGain, new EventArgs());
@@ -1067,8 +1067,8 @@ namespace VirtestApp
 						chkAutoGain.Checked = (bool)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "AutoGain");
 						tubePreviewCtl.AgcMinLevel = (byte)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "AgcMin");
 						tubePreviewCtl.AgcMaxLevel = (byte)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "AgcMax");
-						tubePreviewCtl.MinimumLuminanceGain = (float)(uint)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "GainMin");
-						tubePreviewCtl.MaximumLuminanceGain = (float)(uint)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "GainMax");
+						tubePreviewCtl.MinimumLuminanceGain = (uint)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "GainMin");
+						tubePreviewCtl.MaximumLuminanceGain = (uint)TryGetting(dsConfig, "DeviceSettings", cbxDevice.SelectedIndex, "GainMax");
 						minGainScale = Math.Log10(tubePreviewCtl.MinimumLuminanceGain);
 						maxGainScale = Math.Log10(tubePreviewCtl.MaximumLuminanceGain);
 						trkLuminanceGain_ValueChanged(trkLuminanceGain, new EventArgs());
@@ -1196,12 +1196,12 @@ namespace VirtestApp
 					lblLightUnit.Text = "mlx";
 					// Decimals shrink as the value grows. For example, 250000 shows "250.0", 50000
 					// shows "50.00" and 600000 shows "600".
-					tbxLightIntensity.Text = string.Format("{0:F" + ((double)tubePreviewCtl.InputIntensity > 5e5 ? "0" : (double)tubePreviewCtl.InputIntensity > 1e5 ? "1" : "2") + "}", (double)tubePreviewCtl.InputIntensity * 1e-3);
+					tbxLightIntensity.Text = string.Format("{0:F" + (tubePreviewCtl.InputIntensity > 5e5 ? "0" : tubePreviewCtl.InputIntensity > 1e5 ? "1" : "2") + "}", tubePreviewCtl.InputIntensity * 1e-3);
 				}
 				else
 				{
 					lblLightUnit.Text = "lx";
-					tbxLightIntensity.Text = string.Format("{0:F1}", (double)tubePreviewCtl.InputIntensity * 1e-6);
+					tbxLightIntensity.Text = string.Format("{0:F1}", tubePreviewCtl.InputIntensity * 1e-6);
 				}
 			}
 		}
@@ -1249,7 +1249,7 @@ namespace VirtestApp
 				autoGainWaiting = false;
 				try
 				{
-					double val = Math.Log10((double)tubePreviewCtl.LuminanceGainAverage);
+					double val = Math.Log10(tubePreviewCtl.LuminanceGainAverage);
 					trkLuminanceGain.Value = (int)(trkLuminanceGain.Maximum * (val - minGainScale) / (maxGainScale - minGainScale));
 					tbxLuminanceGain.Text = string.Format("{0:F0}", tubePreviewCtl.LuminanceGainAverage);
 				}
@@ -1299,7 +1299,7 @@ namespace VirtestApp
 			format.LineAlignment = StringAlignment.Center;
 			foreach (double dval in markThresholdsLight)
 			{
-				val = (double)dval;
+				val = dval;
 				if (minLightScale < val && maxLightScale > val)
 				{
 					double mark = val - minLightScale;
@@ -1409,12 +1409,12 @@ namespace VirtestApp
 				else if (tubePreviewCtl.InputIntensity < 1e6)
 				{
 					lblLightUnit.Text = "mlx";
-					tbxLightIntensity.Text = string.Format("{0:F" + ((int)tubePreviewCtl.InputIntensity > 5e5 ? "0" : (int)tubePreviewCtl.InputIntensity > 1e5 ? "1" : "2") + "}", (double)tubePreviewCtl.InputIntensity * 1e-3);
+					tbxLightIntensity.Text = string.Format("{0:F" + (tubePreviewCtl.InputIntensity > 5e5 ? "0" : tubePreviewCtl.InputIntensity > 1e5 ? "1" : "2") + "}", tubePreviewCtl.InputIntensity * 1e-3);
 				}
 				else
 				{
 					lblLightUnit.Text = "lx";
-					tbxLightIntensity.Text = string.Format("{0:F1}", (double)tubePreviewCtl.InputIntensity * 1e-6);
+					tbxLightIntensity.Text = string.Format("{0:F1}", tubePreviewCtl.InputIntensity * 1e-6);
 				}
 
 				// The handler is detached while the slider is moved to match. Otherwise
@@ -1425,7 +1425,7 @@ namespace VirtestApp
 				{
 					// A value that maps outside 1..1000 makes the TrackBar throw. The slider then
 					// keeps its old position while the typed intensity still applies.
-					trkLightIntensity.Value = (int)((Math.Log10((double)tubePreviewCtl.InputIntensity)-minLightScale)*trkLightIntensity.Maximum/(maxLightScale-minLightScale));
+					trkLightIntensity.Value = (int)((Math.Log10(tubePreviewCtl.InputIntensity)-minLightScale)*trkLightIntensity.Maximum/(maxLightScale-minLightScale));
 				}
 				catch
 				{}
